@@ -1,0 +1,129 @@
+using System;
+using Office = Microsoft.Office.Core;
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Office.Core;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using System.Windows.Forms;
+using EasyMailTrimmerOLAddin.Common;
+using EasyMailTrimmer.UI;
+using Microsoft.Win32;
+
+namespace EasyMailTrimmerOLAddin
+{
+    /// <summary>
+    /// Tracks one open mail window: its toolbar buttons show saved trimmed copies of the open
+    /// message, and closing the window raises CloseInspectorEventHandler with this object's id.
+    /// </summary>
+    class NewInspector
+    {
+        private Outlook.InspectorClass olInspector = null;
+        private Microsoft.Office.Core.CommandBar mailToolbar = null;
+        private Microsoft.Office.Core.CommandBarButton mailToolbarViewTrimmedEmails = null;
+        private Microsoft.Office.Core.CommandBarButton mailToolbarViewTrimmedAttachments = null;
+        private String id;
+        private Microsoft.Office.Interop.Outlook.Inspector m_inspector;
+        public event EventHandler<CloseInspectorEventArg> CloseInspectorEventHandler;
+
+        public Microsoft.Office.Interop.Outlook.Inspector Inspector
+        {
+            get
+            {
+                return m_inspector;
+            }
+        }
+
+        public String ID
+        {
+            get { return id; }
+        }
+
+
+        /// <summary>
+        /// Runs when the window closes; passes this wrapper's id, not the mail item's, so listeners
+        /// can tell which tracked window went away.
+        /// </summary>
+        private void olInspector_InspectorEvents_Event_Close()
+        {
+            CloseInspectorEventArg ex = new CloseInspectorEventArg(this.id);
+            OnCloseInspectorRaised(ex);
+        }
+
+        protected void OnCloseInspectorRaised(CloseInspectorEventArg e)
+        {
+            try
+            {
+                // Copying the delegate first means a handler removed between the null check and
+                // the call cannot cause a null invocation.
+                EventHandler<CloseInspectorEventArg> handler = CloseInspectorEventHandler;
+                if (handler != null) handler(this, e);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Deleting a bar named "ViewTrimmedEmails" fails if it is already gone or the window is
+        /// closing; any such error is swallowed so cleanup can always proceed.
+        /// </summary>
+        public void RemoveToolbar()
+        {
+            try
+            {
+                olInspector.CommandBars["ViewTrimmedEmails"].Delete();
+            }
+            catch
+            {
+            }
+        }
+
+        private void mailToolbarViewTrimmedEmails_Click(Microsoft.Office.Core.CommandBarButton Ctrl, ref bool CancelDefault)
+        {
+            try
+            {
+                MailItem mailItem = olInspector.CurrentItem as MailItem;
+                // A message that has never been saved has an empty EntryID, so it can have no
+                // trimmed record; the registry key under the current user must exist for the form
+                // to open.
+                if (!string.IsNullOrEmpty(mailItem.EntryID) && Registry.CurrentUser.OpenSubKey(@"Software\KM Sciences\EasyMailTrimmer\TrimmedEmails\" + mailItem.EntryID) != null)
+                {
+                    frmTrimmedEmails frmTrimmed = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.EmailOnly);
+                    frmTrimmed.Show();
+                }
+                else
+                {
+                    MessageBox.Show(Utils.GetMessage("Message_00003"), "EasyMailTrimmer", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                }
+            }
+            catch
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Same check as the email button, but opens the form showing only attachments.
+        /// </summary>
+        private void mailToolbarViewTrimmedAttachments_Click(Microsoft.Office.Core.CommandBarButton Ctrl, ref bool CancelDefault)
+        {
+            try
+            {
+                MailItem mailItem = olInspector.CurrentItem as MailItem;
+                if (!string.IsNullOrEmpty(mailItem.EntryID) && Registry.CurrentUser.OpenSubKey(@"Software\KM Sciences\EasyMailTrimmer\TrimmedEmails\" + mailItem.EntryID) != null)
+                {
+                    frmTrimmedEmails frmTrimmed = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.AttachmentOnly);
+                    frmTrimmed.Show();
+                }
+                else
+                {
+                    MessageBox.Show(Utils.GetMessage("Message_00003"), "EasyMailTrimmer", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                }
+            }
+            catch
+            {
+                throw;
+            }
+        }
+    }
+}
