@@ -159,6 +159,77 @@ namespace EasyMailTrimmerOLAddin
         }
 
         /// <summary>
+        /// Implements the OnStartupComplete method of the IDTExtensibility2 interface.
+        /// Hooks the main window and new mail windows, then builds the EasyMailTrimmer menu and
+        /// toolbar.
+        /// </summary>
+        /// <param term='custom'>
+        /// Array of parameters that are host application specific.
+        /// </param>
+        /// <seealso class='IDTExtensibility2' />
+        public void OnStartupComplete(ref System.Array custom)
+        {
+            try
+            {
+                olExplorer = (Microsoft.Office.Interop.Outlook.ExplorerClass)((Microsoft.Office.Interop.Outlook._Application)olApplication).ActiveExplorer();
+                olExplorer.ExplorerEvents_Event_Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(olExplorer_ExplorerEvents_Event_Close);
+                inspectors = ((Microsoft.Office.Interop.Outlook._Application)olApplication).Inspectors;
+                inspectors.NewInspector += new Microsoft.Office.Interop.Outlook.InspectorsEvents_NewInspectorEventHandler(inspectors_NewInspector);
+
+                menuEMT = (Office.CommandBarPopup)olExplorer.CommandBars.ActiveMenuBar.Controls.Add(Office.MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+                menuMailTrimmer = AddButton(menuEMT.Controls, menuMailTrimmer_Click);
+                menuViewTrimmedEmails = (Office.CommandBarPopup)menuEMT.Controls.Add(Office.MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+                menuViewTrimmedEmailsAll = AddButton(menuViewTrimmedEmails.Controls, menuViewTrimmedEmailsAll_Click);
+                menuViewTrimmedEmailsSelected = AddButton(menuViewTrimmedEmails.Controls, menuViewTrimmedEmailsSelected_Click);
+                menuOption = AddButton(menuEMT.Controls, menuOption_Click);
+                menuTellAFriend = AddButton(menuEMT.Controls, menuTellAFriend_Click);
+                menuProductActivation = AddButton(menuEMT.Controls, menuProductActivation_Click);
+                menuBuy = AddButton(menuEMT.Controls, menuBuy_Click);
+                menuHelp = AddButton(menuEMT.Controls, menuHelp_Click);
+                menuAbout = AddButton(menuEMT.Controls, menuAbout_Click);
+
+                toolBar = olExplorer.CommandBars.Add("EasyMailTrimmer", Office.MsoBarPosition.msoBarTop, false, true);
+                toolBarMailTrimmer = AddButton(toolBar.Controls, menuMailTrimmer_Click);
+                toolBarViewTrimmedEmails = (Office.CommandBarPopup)toolBar.Controls.Add(Office.MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+                toolBarViewTrimmedEmailsAll = AddButton(toolBarViewTrimmedEmails.Controls, menuViewTrimmedEmailsAll_Click);
+                toolBarViewTrimmedEmailsSelected = AddButton(toolBarViewTrimmedEmails.Controls, menuViewTrimmedEmailsSelected_Click);
+                toolBar.Visible = true;
+                ReloadAddinMenuResource();
+
+                isActived = PublicClass.CheckIsActived();
+                EnableMenuByActived();
+                // The add-in is running, so Options starts from "enabled".
+                PublicClass.SetAddinStatus(true);
+                bshow = true;
+                bEnable = true;
+                CheckCrashEmail();
+            }
+            catch (Exception ex)
+            {
+                EasyMailTrimmerOLAddin.Common.Utils.ShowError(ex);
+            }
+        }
+
+        /// <summary>
+        /// Adds a button showing the add-in's icon and caption, wired to the given click handler.
+        /// </summary>
+        private static Office.CommandBarButton AddButton(Office.CommandBarControls controls, Office._CommandBarButtonEvents_ClickEventHandler click)
+        {
+            Office.CommandBarButton button = (Office.CommandBarButton)controls.Add(Office.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            button.Style = Office.MsoButtonStyle.msoButtonIconAndCaption;
+            try
+            {
+                button.Picture = ConvertImage.Convert(Resources.icon);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's AxHost cannot make an OLE picture; the button keeps its caption alone.
+            }
+            button.Click += click;
+            return button;
+        }
+
+        /// <summary>
         /// Offers to mail the item recorded as crashing analysis to support, then records it in the
         /// crash list and clears the marker so the prompt is not shown again.
         /// </summary>

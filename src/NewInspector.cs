@@ -37,6 +37,38 @@ namespace EasyMailTrimmerOLAddin
             get { return id; }
         }
 
+        public NewInspector(Microsoft.Office.Interop.Outlook.Inspector Inspector)
+        {
+            id = Guid.NewGuid().ToString();
+            m_inspector = Inspector;
+            olInspector = (Outlook.InspectorClass)Inspector;
+            olInspector.InspectorEvents_Event_Close += new Outlook.InspectorEvents_CloseEventHandler(olInspector_InspectorEvents_Event_Close);
+        }
+
+        /// <summary>
+        /// Adds the "ViewTrimmedEmails" bar with its two buttons; false when the window has no
+        /// room for it.
+        /// </summary>
+        public bool AddToolbar()
+        {
+            try
+            {
+                mailToolbar = olInspector.CommandBars.Add("ViewTrimmedEmails", MsoBarPosition.msoBarTop, false, true);
+                mailToolbarViewTrimmedEmails = (CommandBarButton)mailToolbar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                mailToolbarViewTrimmedEmails.Caption = Utils.GetMessage("menuViewTrimmedEmailsInMail");
+                mailToolbarViewTrimmedEmails.Click += new _CommandBarButtonEvents_ClickEventHandler(mailToolbarViewTrimmedEmails_Click);
+                mailToolbarViewTrimmedAttachments = (CommandBarButton)mailToolbar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                mailToolbarViewTrimmedAttachments.Caption = Utils.GetMessage("mailToolbarViewTrimmedAttachments");
+                mailToolbarViewTrimmedAttachments.Click += new _CommandBarButtonEvents_ClickEventHandler(mailToolbarViewTrimmedAttachments_Click);
+                mailToolbar.Visible = true;
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
 
         /// <summary>
         /// Runs when the window closes; passes this wrapper's id, not the mail item's, so listeners
