@@ -298,9 +298,13 @@ namespace EasyMailTrimmerOLAddin
             // Substring return "9." and Convert.ToInt32 throw.
             if (Convert.ToInt32(((Microsoft.Office.Interop.Outlook._Application)olApplication).Version.Substring(0, 2)) < 12)
             {
-                // If the toolbar cannot be added, the window is neither tracked here nor wired for
-                // close.
-                if (!newInspector.AddToolbar()) return;
+                // If the toolbar cannot be added, the window is not wired for close, so it is no
+                // longer tracked either.
+                if (!newInspector.AddToolbar())
+                {
+                    m_Windows.Remove(Inspector);
+                    return;
+                }
             }
             newInspector.CloseInspectorEventHandler +=
             new EventHandler<CloseInspectorEventArg>(newInspector_CloseInspectorEventHandler);
@@ -330,7 +334,7 @@ namespace EasyMailTrimmerOLAddin
                     // An item counts as trimmed only if a registry subkey named after its EntryID
                     // exists; an unsaved item has no EntryID and gets the same "not trimmed"
                     // message.
-                    if (((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID == null || ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID == "" || Registry.CurrentUser.OpenSubKey(@"Software\KM Sciences\EasyMailTrimmer\TrimmedEmails\" + ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID) == null)
+                    if (((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID == null || ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID == "" || !EasyMailTrimmer.Common.PublicClass.HasTrimmedEmails(((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID))
                     {
                         MessageBox.Show(EasyMailTrimmerOLAddin.Common.Utils.GetMessage("Message_00003"), "EasyMailTrimmer", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }

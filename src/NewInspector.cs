@@ -118,7 +118,7 @@ namespace EasyMailTrimmerOLAddin
                 // A message that has never been saved has an empty EntryID, so it can have no
                 // trimmed record; the registry key under the current user must exist for the form
                 // to open.
-                if (!string.IsNullOrEmpty(mailItem.EntryID) && Registry.CurrentUser.OpenSubKey(@"Software\KM Sciences\EasyMailTrimmer\TrimmedEmails\" + mailItem.EntryID) != null)
+                if (!string.IsNullOrEmpty(mailItem.EntryID) && EasyMailTrimmer.Common.PublicClass.HasTrimmedEmails(mailItem.EntryID))
                 {
                     frmTrimmedEmails frmTrimmed = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.EmailOnly);
                     frmTrimmed.Show();
@@ -142,7 +142,7 @@ namespace EasyMailTrimmerOLAddin
             try
             {
                 MailItem mailItem = olInspector.CurrentItem as MailItem;
-                if (!string.IsNullOrEmpty(mailItem.EntryID) && Registry.CurrentUser.OpenSubKey(@"Software\KM Sciences\EasyMailTrimmer\TrimmedEmails\" + mailItem.EntryID) != null)
+                if (!string.IsNullOrEmpty(mailItem.EntryID) && EasyMailTrimmer.Common.PublicClass.HasTrimmedEmails(mailItem.EntryID))
                 {
                     frmTrimmedEmails frmTrimmed = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.AttachmentOnly);
                     frmTrimmed.Show();

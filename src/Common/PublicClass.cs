@@ -91,6 +91,18 @@ namespace EasyMailTrimmer.Common
         }
 
         /// <summary>
+        /// Whether mails trimmed out of this kept mail's thread are on record; the key opened to
+        /// tell is closed again.
+        /// </summary>
+        public static bool HasTrimmedEmails(string entryId)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKey + @"\TrimmedEmails\" + entryId))
+            {
+                return key != null;
+            }
+        }
+
+        /// <summary>
         /// Whether the activation library holds a valid activation of this edition.
         /// </summary>
         public static bool CheckIsActived()
