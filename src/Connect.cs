@@ -171,9 +171,9 @@ namespace EasyMailTrimmerOLAddin
         {
             try
             {
-                olExplorer = (Microsoft.Office.Interop.Outlook.ExplorerClass)((Microsoft.Office.Interop.Outlook._Application)olApplication).ActiveExplorer();
+                olExplorer = (Microsoft.Office.Interop.Outlook.ExplorerClass)olApplication.ActiveExplorer();
                 olExplorer.ExplorerEvents_Event_Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(olExplorer_ExplorerEvents_Event_Close);
-                inspectors = ((Microsoft.Office.Interop.Outlook._Application)olApplication).Inspectors;
+                inspectors = olApplication.Inspectors;
                 inspectors.NewInspector += new Microsoft.Office.Interop.Outlook.InspectorsEvents_NewInspectorEventHandler(inspectors_NewInspector);
 
                 menuEMT = (Office.CommandBarPopup)olExplorer.CommandBars.ActiveMenuBar.Controls.Add(Office.MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
@@ -249,13 +249,13 @@ namespace EasyMailTrimmerOLAddin
                 {
                     // GetItemFromID throws when the stored EntryID no longer resolves; the
                     // exception propagates to the caller.
-                    ml = (Microsoft.Office.Interop.Outlook.MailItem)((Microsoft.Office.Interop.Outlook._NameSpace)((Microsoft.Office.Interop.Outlook._Application)olApplication).Session).GetItemFromID(crashEmailEntryId.Trim(), "");
-                    newMailItem = (Microsoft.Office.Interop.Outlook.MailItem)((Microsoft.Office.Interop.Outlook._Application)olApplication).CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
-                    ((Microsoft.Office.Interop.Outlook._MailItem)newMailItem).Subject = PublicClass.GetMessage("Message_00027");
-                    ((Microsoft.Office.Interop.Outlook._MailItem)newMailItem).To = PublicClass.GetMessage("Message_00028");
-                    ((Microsoft.Office.Interop.Outlook._MailItem)newMailItem).Body = PublicClass.GetMessage("Message_00029");
-                    ((Microsoft.Office.Interop.Outlook._MailItem)newMailItem).Attachments.Add(ml, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, ((Microsoft.Office.Interop.Outlook._MailItem)ml).Subject);
-                    ((Microsoft.Office.Interop.Outlook._MailItem)newMailItem).Display(false);
+                    ml = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.Session.GetItemFromID(crashEmailEntryId.Trim(), "");
+                    newMailItem = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+                    newMailItem.Subject = PublicClass.GetMessage("Message_00027");
+                    newMailItem.To = PublicClass.GetMessage("Message_00028");
+                    newMailItem.Body = PublicClass.GetMessage("Message_00029");
+                    newMailItem.Attachments.Add(ml, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, ml.Subject);
+                    newMailItem.Display(false);
                     // Reading before and after the add keeps the in-memory list in step with
                     // stored state and avoids adding the same ID twice.
                     crashedEmailList = EasyMailTrimmer.Common.PublicClass.ReadCrashEmailList();
@@ -296,7 +296,7 @@ namespace EasyMailTrimmerOLAddin
             // major version, so "11" is below 12 and gets a command bar, while 12 and above use
             // the ribbon from GetCustomUI. A one-digit major version such as "9.0" would make
             // Substring return "9." and Convert.ToInt32 throw.
-            if (Convert.ToInt32(((Microsoft.Office.Interop.Outlook._Application)olApplication).Version.Substring(0, 2)) < 12)
+            if (Convert.ToInt32(olApplication.Version.Substring(0, 2)) < 12)
             {
                 // If the toolbar cannot be added, the window is not wired for close, so it is no
                 // longer tracked either.
@@ -330,18 +330,18 @@ namespace EasyMailTrimmerOLAddin
                 try
                 {
                     Microsoft.Office.Interop.Outlook.MailItem mailItem =
-                        ((Microsoft.Office.Interop.Outlook._Inspector)inspector).CurrentItem as Microsoft.Office.Interop.Outlook.MailItem;
+                        inspector.CurrentItem as Microsoft.Office.Interop.Outlook.MailItem;
                     // An item counts as trimmed only if a registry subkey named after its EntryID
                     // exists; an unsaved item has no EntryID and gets the same "not trimmed"
                     // message.
-                    if (((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID == null || ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID == "" || !EasyMailTrimmer.Common.PublicClass.HasTrimmedEmails(((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID))
+                    if (mailItem.EntryID == null || mailItem.EntryID == "" || !EasyMailTrimmer.Common.PublicClass.HasTrimmedEmails(mailItem.EntryID))
                     {
                         MessageBox.Show(EasyMailTrimmerOLAddin.Common.Utils.GetMessage("Message_00003"), "EasyMailTrimmer", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     else
                     {
-                        frmTrimmedEmails adjustEmails = new frmTrimmedEmails(((Microsoft.Office.Interop.Outlook._MailItem)mailItem).EntryID, frmTrimmedEmails.ViewMode.simpleview);
-                        ((Control)adjustEmails).Show();
+                        frmTrimmedEmails adjustEmails = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.simpleview);
+                        adjustEmails.Show();
                     }
                 }
                 catch
@@ -458,7 +458,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)toolBarMailTrimmer).Delete(true);
+                            toolBarMailTrimmer.Delete(true);
                             toolBarMailTrimmer = null;
                         }
                         catch
@@ -480,7 +480,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)toolBarViewTrimmedEmailsAll).Delete(true);
+                            toolBarViewTrimmedEmailsAll.Delete(true);
                             toolBarViewTrimmedEmailsAll = null;
                         }
                         catch
@@ -491,7 +491,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)toolBarViewTrimmedEmailsSelected).Delete(true);
+                            toolBarViewTrimmedEmailsSelected.Delete(true);
                             toolBarViewTrimmedEmailsSelected = null;
                         }
                         catch
@@ -514,7 +514,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuMailTrimmer).Delete(true);
+                            menuMailTrimmer.Delete(true);
                             menuMailTrimmer = null;
                         }
                         catch
@@ -536,7 +536,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuViewTrimmedEmailsAll).Delete(true);
+                            menuViewTrimmedEmailsAll.Delete(true);
                             menuViewTrimmedEmailsAll = null;
                         }
                         catch
@@ -547,7 +547,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuViewTrimmedEmailsSelected).Delete(true);
+                            menuViewTrimmedEmailsSelected.Delete(true);
                             menuViewTrimmedEmailsSelected = null;
                         }
                         catch
@@ -558,7 +558,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuOption).Delete(true);
+                            menuOption.Delete(true);
                             menuOption = null;
                         }
                         catch
@@ -569,7 +569,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuTellAFriend).Delete(true);
+                            menuTellAFriend.Delete(true);
                             menuTellAFriend = null;
                         }
                         catch
@@ -580,7 +580,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuBuy).Delete(true);
+                            menuBuy.Delete(true);
                             menuBuy = null;
                         }
                         catch
@@ -591,7 +591,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuProductActivation).Delete(true);
+                            menuProductActivation.Delete(true);
                             menuProductActivation = null;
                         }
                         catch
@@ -603,7 +603,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuHelp).Delete(true);
+                            menuHelp.Delete(true);
                             menuHelp = null;
                         }
                         catch
@@ -614,7 +614,7 @@ namespace EasyMailTrimmerOLAddin
                     {
                         try
                         {
-                            ((Office._CommandBarButton)menuAbout).Delete(true);
+                            menuAbout.Delete(true);
                             menuAbout = null;
                         }
                         catch
@@ -789,7 +789,7 @@ namespace EasyMailTrimmerOLAddin
             try
             {
                 frmTrimmedEmails adjustEmails = new frmTrimmedEmails();
-                ((Control)adjustEmails).Show();
+                adjustEmails.Show();
             }
             catch (Exception ex)
             {
@@ -811,16 +811,16 @@ namespace EasyMailTrimmerOLAddin
                 {
                     try
                     {
-                        ((Control)frmProgressbar).Show();
-                        ((Control)frmProgressbar).Cursor = Cursors.WaitCursor;
+                        frmProgressbar.Show();
+                        frmProgressbar.Cursor = Cursors.WaitCursor;
                         Application.DoEvents();
                         // Non-mail items in the selection, such as meetings, are skipped, so the
                         // list may be empty.
-                        foreach (object obj in ((Microsoft.Office.Interop.Outlook._Explorer)((Microsoft.Office.Interop.Outlook._Application)this.olApplication).ActiveExplorer()).Selection)
+                        foreach (object obj in this.olApplication.ActiveExplorer().Selection)
                         {
                             if (obj is Microsoft.Office.Interop.Outlook.MailItem)
                             {
-                                ar.Add(((Microsoft.Office.Interop.Outlook._MailItem)(Microsoft.Office.Interop.Outlook.MailItem)obj).EntryID);
+                                ar.Add(((Microsoft.Office.Interop.Outlook.MailItem)obj).EntryID);
                             }
                         }
                     }
@@ -830,8 +830,8 @@ namespace EasyMailTrimmerOLAddin
                     }
                     finally
                     {
-                        ((Control)frmProgressbar).Cursor = Cursors.Default;
-                        ((Form)frmProgressbar).Close();
+                        frmProgressbar.Cursor = Cursors.Default;
+                        frmProgressbar.Close();
                     }
 
                     // ar is never null at this point, so the form always opens, even when the
@@ -839,7 +839,7 @@ namespace EasyMailTrimmerOLAddin
                     if (ar != null)
                     {
                         frmTrimmedEmails adjustEmails = new frmTrimmedEmails(ar);
-                        ((Control)adjustEmails).Show();
+                        adjustEmails.Show();
                     }
                 }
             }
@@ -913,10 +913,10 @@ namespace EasyMailTrimmerOLAddin
             try
             {
                 string strMessage = EasyMailTrimmerOLAddin.Common.Utils.GetMessage("tellAFriend");
-                Microsoft.Office.Interop.Outlook.MailItem mailItem = ((Microsoft.Office.Interop.Outlook._Application)olApplication).CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem;
-                ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).Subject = EasyMailTrimmerOLAddin.Common.Utils.GetMessage("tellFriendSubject");
-                ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).HTMLBody = strMessage;
-                ((Microsoft.Office.Interop.Outlook._MailItem)mailItem).Display(false);
+                Microsoft.Office.Interop.Outlook.MailItem mailItem = olApplication.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem) as Microsoft.Office.Interop.Outlook.MailItem;
+                mailItem.Subject = EasyMailTrimmerOLAddin.Common.Utils.GetMessage("tellFriendSubject");
+                mailItem.HTMLBody = strMessage;
+                mailItem.Display(false);
             }
             catch (Exception ex)
             {
@@ -1015,7 +1015,7 @@ namespace EasyMailTrimmerOLAddin
                 string sRibbonXml = "";
                 // Outlook versions below 12 have no ribbon and get empty XML; command bars are
                 // used there instead.
-                if (Convert.ToInt32(((Microsoft.Office.Interop.Outlook._Application)olApplication).Version.Substring(0, 2)) >= 12)
+                if (Convert.ToInt32(olApplication.Version.Substring(0, 2)) >= 12)
                 {
                     sRibbonXml = Resources.RibbonX;
                     // The placeholder label is swapped for a localized string, then every

@@ -140,14 +140,9 @@ namespace Microsoft.Office.Core
         }
     }
 
-    public interface _CommandBarButton
-    {
-        void Delete(object Temporary);
-    }
-
     public delegate void _CommandBarButtonEvents_ClickEventHandler(CommandBarButton Ctrl, ref bool CancelDefault);
 
-    public class CommandBarButton : CommandBarControl, _CommandBarButton
+    public class CommandBarButton : CommandBarControl
     {
         public CommandBarButton(ToolStripMenuItem item) : base(item)
         {

@@ -25,17 +25,8 @@ namespace Microsoft.Office.Interop.Outlook
 
     public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
 
-    public interface _Application
-    {
-        string Version { get; }
-        NameSpace Session { get; }
-        Inspectors Inspectors { get; }
-        object CreateItem(OlItemType ItemType);
-        Explorer ActiveExplorer();
-    }
-
     /// <summary>A handle on the running Outlook: every instance reaches the same one, as over COM.</summary>
-    public class Application : _Application
+    public class Application
     {
         private static string version;
         private static NameSpace session;
@@ -83,12 +74,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public interface _NameSpace
-    {
-        object GetItemFromID(string EntryIDItem, object EntryIDStore);
-    }
-
-    public class NameSpace : _NameSpace
+    public class NameSpace
     {
         internal readonly List<MailItem> Items;
 
@@ -103,14 +89,10 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public interface _Explorer
+    public interface Explorer
     {
         CommandBars CommandBars { get; }
         Selection Selection { get; }
-    }
-
-    public interface Explorer : _Explorer
-    {
     }
 
     public class Selection : List<object>
@@ -160,14 +142,10 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public interface _Inspector
+    public interface Inspector
     {
         object CurrentItem { get; }
         CommandBars CommandBars { get; }
-    }
-
-    public interface Inspector : _Inspector
-    {
     }
 
     public class InspectorClass : Inspector
@@ -213,22 +191,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public interface _MailItem
-    {
-        string EntryID { get; }
-        string SenderName { get; }
-        DateTime ReceivedTime { get; }
-        string Subject { get; set; }
-        string To { get; set; }
-        string Body { get; set; }
-        string HTMLBody { get; set; }
-        Attachments Attachments { get; }
-        void Display(object Modal);
-        void SaveAs(string Path, object Type);
-        void Delete();
-    }
-
-    public class MailItem : _MailItem
+    public class MailItem
     {
         private string html;
 

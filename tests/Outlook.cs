@@ -133,9 +133,9 @@ namespace EasyMailTrimmer.Tests
             return Inbox.Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
         }
 
-        public static _MailItem Mail(string sender)
+        public static MailItem Mail(string sender)
         {
-            return (_MailItem)Inbox.Items.Cast<ListViewItem>().First(i => i.Text == sender).Tag;
+            return (MailItem)Inbox.Items.Cast<ListViewItem>().First(i => i.Text == sender).Tag;
         }
 
         public static void Select(params string[] senders)

@@ -34,8 +34,8 @@ namespace EasyMailTrimmer.BLL
                 this.showResult = showResult;
                 Microsoft.Office.Interop.Outlook.Application olApplication = new Microsoft.Office.Interop.Outlook.Application();
                 Dictionary<string, string> crashedEmailList = PublicClass.ReadCrashEmailList();
-                List<MailItem> mails = ((_Explorer)((_Application)olApplication).ActiveExplorer()).Selection.OfType<MailItem>()
-                    .Where(m => !crashedEmailList.ContainsKey(((_MailItem)m).EntryID)).OrderBy(m => ((_MailItem)m).ReceivedTime).ToList();
+                List<MailItem> mails = olApplication.ActiveExplorer().Selection.OfType<MailItem>()
+                    .Where(m => !crashedEmailList.ContainsKey(m.EntryID)).OrderBy(m => m.ReceivedTime).ToList();
                 if (mails.Count == 0)
                 {
                     end = true;
@@ -75,7 +75,7 @@ namespace EasyMailTrimmer.BLL
         {
             List<MailItem> mails = (List<MailItem>)e.Argument;
             Dictionary<MailItem, string> bodies = new Dictionary<MailItem, string>();
-            Func<MailItem, string> bodyOf = m => bodies.ContainsKey(m) ? bodies[m] : (bodies[m] = NormalizeBody(((_MailItem)m).Body));
+            Func<MailItem, string> bodyOf = m => bodies.ContainsKey(m) ? bodies[m] : (bodies[m] = NormalizeBody(m.Body));
             trimmed = 0;
             for (int i = 0; i < mails.Count; i++)
             {
@@ -84,15 +84,15 @@ namespace EasyMailTrimmer.BLL
                     e.Cancel = true;
                     return;
                 }
-                _MailItem mail = mails[i];
+                MailItem mail = mails[i];
                 PublicClass.SetCrashedEmailEntryID(mail.EntryID);
                 string body = bodyOf(mails[i]);
                 // Later mails come after this one; the last that quotes it keeps the record.
                 MailItem kept = body == "" ? null : mails.Skip(i + 1)
-                    .LastOrDefault(m => ((_MailItem)m).ReceivedTime > mail.ReceivedTime && bodyOf(m).Contains(body));
+                    .LastOrDefault(m => m.ReceivedTime > mail.ReceivedTime && bodyOf(m).Contains(body));
                 if (kept != null)
                 {
-                    SaveAndDelete(mail, ((_MailItem)kept).EntryID);
+                    SaveAndDelete(mail, kept.EntryID);
                     trimmed++;
                 }
                 PublicClass.SetCrashedEmailEntryID("");
@@ -102,7 +102,7 @@ namespace EasyMailTrimmer.BLL
         /// <summary>
         /// Saves the mail and its attachments, records them under the kept mail, then deletes it.
         /// </summary>
-        private void SaveAndDelete(_MailItem mail, string keptEntryId)
+        private void SaveAndDelete(MailItem mail, string keptEntryId)
         {
             Directory.CreateDirectory(savePath);
             string copyPath = Path.Combine(savePath, mail.EntryID + ".txt");
