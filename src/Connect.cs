@@ -236,8 +236,6 @@ namespace EasyMailTrimmerOLAddin
         private void CheckCrashEmail()
         {
             string crashEmailEntryId = EasyMailTrimmer.Common.PublicClass.GetCrashedEmailEntryID();
-            Microsoft.Office.Interop.Outlook.MailItem ml;
-            Microsoft.Office.Interop.Outlook.MailItem newMailItem;
             // An empty marker means no crash is pending.
             if (crashEmailEntryId != "")
             {
@@ -249,8 +247,8 @@ namespace EasyMailTrimmerOLAddin
                 {
                     // GetItemFromID throws when the stored EntryID no longer resolves; the
                     // exception propagates to the caller.
-                    ml = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.Session.GetItemFromID(crashEmailEntryId.Trim(), "");
-                    newMailItem = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+                    Microsoft.Office.Interop.Outlook.MailItem ml = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.Session.GetItemFromID(crashEmailEntryId.Trim(), "");
+                    Microsoft.Office.Interop.Outlook.MailItem newMailItem = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
                     newMailItem.Subject = PublicClass.GetMessage("Message_00027");
                     newMailItem.To = PublicClass.GetMessage("Message_00028");
                     newMailItem.Body = PublicClass.GetMessage("Message_00029");
@@ -278,20 +276,16 @@ namespace EasyMailTrimmerOLAddin
         /// <param name="Inspector"></param>
         private void inspectors_NewInspector(Microsoft.Office.Interop.Outlook.Inspector Inspector)
         {
-            Microsoft.Office.Interop.Outlook.Inspector inspector;
-
             // Registers each new window once so FindOutlookInspector can later recognise it as a
             // ribbon context.
-            inspector = FindOutlookInspector(Inspector);
-            if (inspector == null)
+            if (FindOutlookInspector(Inspector) == null)
             {
                 m_Windows.Add(Inspector);
             }
 
-            NewInspector newInspector = null;
             if (newInspectors == null)
                 newInspectors = new Dictionary<string, NewInspector>();
-            newInspector = new NewInspector(Inspector);
+            NewInspector newInspector = new NewInspector(Inspector);
             // Version is a string like "11.0..." or "12.0..."; its first two characters give the
             // major version, so "11" is below 12 and gets a command bar, while 12 and above use
             // the ribbon from GetCustomUI. A one-digit major version such as "9.0" would make
@@ -321,10 +315,9 @@ namespace EasyMailTrimmerOLAddin
         /// <param name="control"></param>
         public void mailToolbarViewTrimmedEmails_Click(IRibbonControl control)
         {
-            Microsoft.Office.Interop.Outlook.Inspector inspector;
             // The ribbon passes the inspector as control.Context; windows that never came through
             // NewInspector are ignored.
-            inspector = FindOutlookInspector(control.Context);
+            Microsoft.Office.Interop.Outlook.Inspector inspector = FindOutlookInspector(control.Context);
             if (inspector != null)
             {
                 try
@@ -357,15 +350,13 @@ namespace EasyMailTrimmerOLAddin
         /// <param name="window"></param>
         private Microsoft.Office.Interop.Outlook.Inspector FindOutlookInspector(object window)
         {
-            Microsoft.Office.Interop.Outlook.Inspector inspector;
             if (m_Windows != null)
             {
                 foreach (Microsoft.Office.Interop.Outlook.Inspector crtInspector in m_Windows)
                 {
                     if (crtInspector == window)
                     {
-                        inspector = crtInspector;
-                        return inspector;
+                        return crtInspector;
                     }
                 }
                 return null;

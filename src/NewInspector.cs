@@ -76,8 +76,7 @@ namespace EasyMailTrimmerOLAddin
         /// </summary>
         private void olInspector_InspectorEvents_Event_Close()
         {
-            CloseInspectorEventArg ex = new CloseInspectorEventArg(this.id);
-            OnCloseInspectorRaised(ex);
+            OnCloseInspectorRaised(new CloseInspectorEventArg(this.id));
         }
 
         protected void OnCloseInspectorRaised(CloseInspectorEventArg e)
