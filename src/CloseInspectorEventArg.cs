@@ -7,7 +7,7 @@ namespace EasyMailTrimmerOLAddin
     /// </summary>
     class CloseInspectorEventArg : EventArgs
     {
-        private readonly System.String id;
+        private readonly String id;
 
         public CloseInspectorEventArg(String itemID)
         {

@@ -239,20 +239,20 @@ namespace EasyMailTrimmerOLAddin
             // An empty marker means no crash is pending.
             if (crashEmailEntryId != "")
             {
-                DialogResult isOpen = MessageBox.Show("Sorry, EasyMailTrimmer has encountered an error during analysis.  Reporting this error will help us to improve our product.  \r\nPlease make sure there is no confidential information prior to respond to the prompt below.\r\n\nDo you want to send the error emails to KM Sciences technical support?", "Prompt",
+                DialogResult answer = MessageBox.Show("Sorry, EasyMailTrimmer has encountered an error during analysis.  Reporting this error will help us to improve our product.  \r\nPlease make sure there is no confidential information prior to respond to the prompt below.\r\n\nDo you want to send the error emails to KM Sciences technical support?", "Prompt",
                           MessageBoxButtons.YesNo,
                           MessageBoxIcon.Question,
                           MessageBoxDefaultButton.Button1);
-                if (isOpen == DialogResult.Yes)
+                if (answer == DialogResult.Yes)
                 {
                     // GetItemFromID throws when the stored EntryID no longer resolves; the
                     // exception propagates to the caller.
-                    Microsoft.Office.Interop.Outlook.MailItem ml = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.Session.GetItemFromID(crashEmailEntryId.Trim(), "");
+                    Microsoft.Office.Interop.Outlook.MailItem crashedMail = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.Session.GetItemFromID(crashEmailEntryId.Trim(), "");
                     Microsoft.Office.Interop.Outlook.MailItem newMailItem = (Microsoft.Office.Interop.Outlook.MailItem)olApplication.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
                     newMailItem.Subject = PublicClass.GetMessage("Message_00027");
                     newMailItem.To = PublicClass.GetMessage("Message_00028");
                     newMailItem.Body = PublicClass.GetMessage("Message_00029");
-                    newMailItem.Attachments.Add(ml, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, ml.Subject);
+                    newMailItem.Attachments.Add(crashedMail, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, 1, crashedMail.Subject);
                     newMailItem.Display(false);
                     // Reading before and after the add keeps the in-memory list in step with
                     // stored state and avoids adding the same ID twice.
@@ -333,8 +333,8 @@ namespace EasyMailTrimmerOLAddin
                     }
                     else
                     {
-                        frmTrimmedEmails adjustEmails = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.simpleview);
-                        adjustEmails.Show();
+                        frmTrimmedEmails frmTrimmed = new frmTrimmedEmails(mailItem.EntryID, frmTrimmedEmails.ViewMode.simpleview);
+                        frmTrimmed.Show();
                     }
                 }
                 catch
@@ -689,7 +689,7 @@ namespace EasyMailTrimmerOLAddin
             }
         }
         /// <summary>
-        /// 导致与非托管内存释放
+        /// Releases every runtime reference to a COM object so its unmanaged memory is freed.
         /// </summary>
         /// <param name="obj"></param>
         public static void DisposeObject(object obj)
@@ -779,8 +779,8 @@ namespace EasyMailTrimmerOLAddin
         {
             try
             {
-                frmTrimmedEmails adjustEmails = new frmTrimmedEmails();
-                adjustEmails.Show();
+                frmTrimmedEmails frmTrimmed = new frmTrimmedEmails();
+                frmTrimmed.Show();
             }
             catch (Exception ex)
             {
@@ -797,7 +797,7 @@ namespace EasyMailTrimmerOLAddin
         {
             try
             {
-                ArrayList ar = new ArrayList();
+                ArrayList entryIds = new ArrayList();
                 using (frmPrepareDataProgressbar frmProgressbar = new frmPrepareDataProgressbar())
                 {
                     try
@@ -811,7 +811,7 @@ namespace EasyMailTrimmerOLAddin
                         {
                             if (obj is Microsoft.Office.Interop.Outlook.MailItem)
                             {
-                                ar.Add(((Microsoft.Office.Interop.Outlook.MailItem)obj).EntryID);
+                                entryIds.Add(((Microsoft.Office.Interop.Outlook.MailItem)obj).EntryID);
                             }
                         }
                     }
@@ -825,12 +825,12 @@ namespace EasyMailTrimmerOLAddin
                         frmProgressbar.Close();
                     }
 
-                    // ar is never null at this point, so the form always opens, even when the
+                    // entryIds is never null at this point, so the form always opens, even when the
                     // selection contains no mail.
-                    if (ar != null)
+                    if (entryIds != null)
                     {
-                        frmTrimmedEmails adjustEmails = new frmTrimmedEmails(ar);
-                        adjustEmails.Show();
+                        frmTrimmedEmails frmTrimmed = new frmTrimmedEmails(entryIds);
+                        frmTrimmed.Show();
                     }
                 }
             }
@@ -927,8 +927,8 @@ namespace EasyMailTrimmerOLAddin
                 // The language is captured before the dialog so a change can be detected and the
                 // menu captions reloaded without restarting.
                 string lastLan = PublicClass.GetCurrentCultureLanguage();
-                frmOptions about = new frmOptions();
-                about.ShowDialog();
+                frmOptions options = new frmOptions();
+                options.ShowDialog();
                 // If the options turned the add-in off, it disconnects itself at once and skips
                 // the caption reload.
                 if (!PublicClass.GetAddinStatus())
