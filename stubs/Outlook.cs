@@ -91,7 +91,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Explorer
     {
-        CommandBars CommandBars { get; }
         Selection Selection { get; }
     }
 
@@ -145,7 +144,6 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Inspector
     {
         object CurrentItem { get; }
-        CommandBars CommandBars { get; }
     }
 
     public class InspectorClass : Inspector
